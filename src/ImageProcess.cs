@@ -241,12 +241,11 @@ namespace RenveBex
                     {
                         //设置指针，遍历转换大图像数据
                         byte* srcScan0 = (byte*)bmpData.Scan0;
-                        // The HALCON plane addresses are read as integers and used as raw byte
-                        // pointers. No bounds are checked, so w and h must match the image the
-                        // pointers come from.
-                        byte* ptrRed = (byte*)ptrR.I;
-                        byte* ptrGreen = (byte*)ptrG.I;
-                        byte* ptrBlue = (byte*)ptrB.I;
+                        // The HALCON plane addresses are used as raw byte pointers. No bounds
+                        // are checked, so w and h must match the image the pointers come from.
+                        byte* ptrRed = (byte*)ptrR.IP;
+                        byte* ptrGreen = (byte*)ptrG.IP;
+                        byte* ptrBlue = (byte*)ptrB.IP;
                         int currWidth = w;
                         int currHeight = h;
                         int rgbCount = 0;
@@ -292,7 +291,7 @@ namespace RenveBex
                     unsafe
                     {
                         byte* scan0 = (byte*)bmpData.Scan0;
-                        byte* ptrHimg = (byte*)ptr.I;
+                        byte* ptrHimg = (byte*)ptr.IP;
                         int currWidth = w;
                         int currHeight = h;
                         int rgbCount = 0;
@@ -421,7 +420,7 @@ namespace RenveBex
                     {
                         //设置指针，遍历转换大图像数据
                         byte* scan0 = (byte*)ImageBmp.Scan0;
-                        byte* ptrHimg = (byte*)ptr.I;
+                        byte* ptrHimg = (byte*)ptr.IP;
                         int currWidth = width;
                         int currHeight = height;
                         int rgbCount = 0;
