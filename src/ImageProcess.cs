@@ -138,7 +138,7 @@ namespace RenveBex
                 // Jumps over the padding bytes at the end of each bitmap row.
                 count += padding;
             }
-            Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length - 1);
+            Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length);
             ImageBitMap.UnlockBits(ImageBmp);
             return ImageBitMap;
         }
@@ -209,7 +209,7 @@ namespace RenveBex
                 }
                 count += padding;
             }
-            Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length - 1);
+            Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length);
             ImageBitMap.UnlockBits(ImageBmp);
             // The size is read only after the pixel copy has succeeded.
             dWidth = width.I;
@@ -385,7 +385,7 @@ namespace RenveBex
                         }
                         count += padding;
                     }
-                    Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length - 1);
+                    Marshal.Copy(rgbValues, 0, Scan0, rgbValues.Length);
                     ImageBitMap.UnlockBits(ImageBmp);
                     dWidth = width.I;
                     dHeight = height.I;

@@ -355,6 +355,7 @@ namespace HalconDotNet
 
         public static void GenContourPolygonXld(out HObject contour, HTuple row, HTuple col)
         {
+            if (row.Length != col.Length) throw new ArgumentException("rows and columns differ in number");
             contour = One(new ContourData(row.ToDArr(), col.ToDArr()));
         }
 
