@@ -2325,7 +2325,7 @@ namespace RenveBex
                 else
                 {
                     MyShapeMatchsAll[1].m_Image.Dispose();
-                    MyShapeMatchsAll[1].m_Image = MatchImage;
+                    HOperatorSet.CopyImage(MatchImage, out MyShapeMatchsAll[1].m_Image);
                 }
                 bool SearchFirst = false;
                 if (MyModelParam.M_IsMatchRegion == true)
@@ -2455,8 +2455,6 @@ namespace RenveBex
                             Go = false;
                         }
 
-                        MyShapeMatchsAll[0].m_Image.Dispose();
-                        matchImage1_2.Dispose();
                         // The pose of feature 1 also predicts feature 2's window.
                         HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[2].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
@@ -2472,14 +2470,12 @@ namespace RenveBex
                         }
 
                         HOperatorSet.GenRectangle1(out rectangles[2], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
-                        matchImage1_2.Dispose();
+                        MyShapeMatchsAll[2].m_Image.Dispose();
                         HOperatorSet.Complement(rectangles[2], out rectangles[2]);
-                        HOperatorSet.PaintRegion(rectangles[2], MatchImage, out matchImage1_2, 255, "fill");
+                        HOperatorSet.PaintRegion(rectangles[2], MatchImage, out MyShapeMatchsAll[2].m_Image, 255, "fill");
 
                         HOperatorSet.SetSystem("border_shape_models", "false");//在搜索图像域的搜索时不会返回部分出现在搜索区域边界上的目标，此处设置为false
                         rectangles[2].Dispose();
-                        MyShapeMatchsAll[2].m_Image.Dispose();
-                        MyShapeMatchsAll[2].m_Image = matchImage1_2;
                         // Feature 2 is searched with the main settings, not the secondary ones.
                         if (MyShapeMatchsAll[2].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                         {
@@ -2500,7 +2496,6 @@ namespace RenveBex
                             Go = false;
                         }
                         MyShapeMatchsAll[2].m_Image.Dispose();
-                        matchImage1_2.Dispose();
 
                         if (Go == true)
                         {
@@ -2779,8 +2774,6 @@ namespace RenveBex
                         {
                             Go = false;
                         }
-                        MyShapeMatchsAll[0].m_Image.Dispose();
-                        matchImage1_2.Dispose();
                         HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[2].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         if (MyModelParam.M_IsRouteMatch)
@@ -2795,13 +2788,11 @@ namespace RenveBex
                         }
 
                         HOperatorSet.GenRectangle1(out rectangles[2], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
-                        matchImage1_2.Dispose();
+                        MyShapeMatchsAll[2].m_Image.Dispose();
                         HOperatorSet.Complement(rectangles[2], out rectangles[2]);
-                        HOperatorSet.PaintRegion(rectangles[2], MatchImage, out matchImage1_2, 255, "fill");
+                        HOperatorSet.PaintRegion(rectangles[2], MatchImage, out MyShapeMatchsAll[2].m_Image, 255, "fill");
                         HOperatorSet.SetSystem("border_shape_models", "false");//在搜索图像域的搜索时不会返回部分出现在搜索区域边界上的目标，此处设置为false
                         rectangles[2].Dispose();
-                        MyShapeMatchsAll[2].m_Image.Dispose();
-                        MyShapeMatchsAll[2].m_Image = matchImage1_2;
                         if (MyShapeMatchsAll[2].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                         {
                             int MatchResNum3 = MyShapeMatchsAll[2].m_x.GetLength(0);
@@ -2819,7 +2810,6 @@ namespace RenveBex
                             Go = false;
                         }
                         MyShapeMatchsAll[2].m_Image.Dispose();
-                        matchImage1_2.Dispose();
 
                         if (Go == true)
                         {
