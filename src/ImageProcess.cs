@@ -3057,6 +3057,8 @@ namespace RenveBex
                                 //将模板的中心变换来的点加到轮廓数组中
                                 HOperatorSet.AffineTransPoint2d(hv_Mat2d, MyModelParam.CounterPointsX,
                                     MyModelParam.CounterPointsY, out CountersPX, out CountersPY);
+                                AllCountersPX.Add(CountersPX.ToDArr());
+                                AllCountersPY.Add(CountersPY.ToDArr());
                             }
                         }
 
@@ -3189,6 +3191,7 @@ namespace RenveBex
                             if (Go == true)
                             {
                                 matchNum++;                      //匹配到的个数自增
+                                MatchScores.Add((int)MyShapeMatchsAll[1].m_score[i]);
                                 //描述模板的中心取出来，做仿射变换
                                 HOperatorSet.HomMat2dIdentity(out hv_Mat2d);
                                 HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
@@ -3198,6 +3201,8 @@ namespace RenveBex
                                 //将模板的中心变换来的点加到轮廓数组中
                                 HOperatorSet.AffineTransPoint2d(hv_Mat2d, MyModelParam.CounterPointsX,
                                     MyModelParam.CounterPointsY, out CountersPX, out CountersPY);
+                                AllCountersPX.Add(CountersPX.ToDArr());
+                                AllCountersPY.Add(CountersPY.ToDArr());
                             }
                         }
                     }
@@ -3338,6 +3343,7 @@ namespace RenveBex
                             if (Go == true)
                             {
                                 matchNum++;                      //匹配到的个数自增
+                                MatchScores.Add((int)MyShapeMatchsAll[0].m_score[i]);
                                 // The residual angle between the line from the main match to the
                                 // found angle feature and the line to its predicted position. It
                                 // is applied about the match point after the main pose.
@@ -3355,7 +3361,8 @@ namespace RenveBex
                                 //将模板的中心变换来的点加到轮廓数组中
                                 HOperatorSet.AffineTransPoint2d(hv_Mat2d, MyModelParam.CounterPointsX,
                                     MyModelParam.CounterPointsY, out CountersPX, out CountersPY);
-
+                                AllCountersPX.Add(CountersPX.ToDArr());
+                                AllCountersPY.Add(CountersPY.ToDArr());
 
                             }
                         }
