@@ -13,8 +13,7 @@ namespace HalconDotNet
 
         public HTuple() { Items = new List<object>(); }
         public HTuple(HTuple t) { Items = new List<object>(t.Items); }
-        public HTuple(int v) : this((long)v) { }
-        public HTuple(long v) { Items = new List<object> { v }; }
+        public HTuple(int v) { Items = new List<object> { (long)v }; }
         public HTuple(double v) { Items = new List<object> { v }; }
         public HTuple(string v) { Items = new List<object> { v }; }
         public HTuple(IntPtr v) { Items = new List<object> { v }; }
@@ -36,8 +35,7 @@ namespace HalconDotNet
         }
 
         public double D => ToDouble(Items[0]);
-        public int I => (int)L;
-        public long L => Items[0] is long l ? l : (long)ToDouble(Items[0]);
+        public int I => Items[0] is long l ? (int)l : (int)ToDouble(Items[0]);
         public string S => (string)Items[0];
         public IntPtr IP => (IntPtr)Items[0];
 
@@ -46,13 +44,11 @@ namespace HalconDotNet
         static double ToDouble(object o) => o is long l ? l : (double)o;
 
         public static implicit operator HTuple(int v) => new HTuple(v);
-        public static implicit operator HTuple(long v) => new HTuple(v);
         public static implicit operator HTuple(double v) => new HTuple(v);
         public static implicit operator HTuple(string v) => new HTuple(v);
         public static implicit operator HTuple(IntPtr v) => new HTuple(v);
         public static implicit operator HTuple(double[] v) => new HTuple(v);
         public static implicit operator int(HTuple t) => t.I;
-        public static implicit operator long(HTuple t) => t.L;
         public static implicit operator double(HTuple t) => t.D;
         public static implicit operator IntPtr(HTuple t) => t.IP;
 
