@@ -1301,13 +1301,22 @@ namespace RenveBex
             else if ((int)(hv_Number).TupleGreater(1) != 0)
             {
                 // With several blobs, only round ones (circularity 0.7–1) are kept, then the
-                // largest by area with a 70 percent tolerance. Note that this step can still leave
-                // more than one blob.
+                // largest by area with a 70 percent tolerance. Unless exactly one blob is left,
+                // it counts as a miss.
                 HOperatorSet.SelectShape(ho_Region2, out ho_Region2, "circularity",
                     "and", 0.7, 1);
                 HOperatorSet.SelectShapeStd(ho_Region2, out ho_Region2, "max_area",
                     70);
                 HOperatorSet.AreaCenter(ho_Region2, out hv_Area2, out hv_Row2, out hv_Column2);
+                if (hv_Area2.Length != 1)
+                {
+                    ho_Rectangle.Dispose();
+                    ho_Region.Dispose();
+                    ho_RegionDilation.Dispose();
+                    ho_Region2.Dispose();
+                    ho_ImageReduced.Dispose();
+                    return false;
+                }
             }
             else
             {

@@ -49,11 +49,21 @@ public class MatchTests
         var (dx, dy) = RoundMarkShift();
         Parts.AssertOnCorners(px, py, dx, dy);
 
-        // No pixel of 240-255: the part is dropped.
+        // No pixel of 240-255, or two bars of 250 that are not round: the part is dropped.
         param.SecondPosMinGray = 240;
-        Assert.True(ip.GeneralModelMatch(param, Parts.Teach(Parts.Whole), Parts.Search(), 0, out count, out px, out py, out scores));
-        Assert.Equal(0, count);
-        Assert.Empty(scores);
+        param.SecondPosMaxGray = 255;
+        HObject bars = Parts.Search();
+        foreach (int c in new[] { 10, 60 })
+        {
+            HOperatorSet.GenRectangle1(out HObject bar, 10, c, 20, c + 30);
+            HOperatorSet.PaintRegion(bar, bars, out bars, 250, "fill");
+        }
+        foreach (HObject image in new[] { Parts.Search(), bars })
+        {
+            Assert.True(ip.GeneralModelMatch(param, Parts.Teach(Parts.Whole), image, 0, out count, out px, out py, out scores));
+            Assert.Equal(0, count);
+            Assert.Empty(scores);
+        }
 
         // No part at all.
         Assert.False(ip.GeneralModelMatch(param, Parts.Teach(Parts.Whole), Parts.Image(-200, -200, 0), 0, out count, out px, out py, out scores));
