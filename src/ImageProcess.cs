@@ -2567,6 +2567,7 @@ namespace RenveBex
                     {
                         rectangles[i].Dispose();
                     }
+                    MatchImage.Dispose();
                     matchImage1_2.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
@@ -2894,6 +2895,7 @@ namespace RenveBex
                     {
                         rectangles[i].Dispose();
                     }
+                    MatchImage.Dispose();
                     matchImage1_2.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;

@@ -136,6 +136,18 @@ public class MatchTests
     }
 
     [Fact]
+    public void LRAndAngleModelMatchDisposesTheImageWhenNoPartIsFound()
+    {
+        HObject image = Parts.Image(-200, -200, 0);
+        Assert.False(ip.LRAndAngleModelMatch(Parts.Param(3), Parts.Teach(0, 1, 2), image, 0, out int count, out double[] px, out double[] py, out ArrayList scores));
+        Assert.ThrowsAny<Exception>(() => HOperatorSet.CountObj(image, out HTuple n));
+
+        image = Parts.Image(-200, -200, 0);
+        Assert.False(ip.LRAndAngleModelMatch(Parts.Param(3), Parts.Teach(0, 1, 2), image, 0, 0, 0, out count, out px, out py, out scores));
+        Assert.ThrowsAny<Exception>(() => HOperatorSet.CountObj(image, out HTuple n));
+    }
+
+    [Fact]
     public void ShapeMatchSearchesTheDomainOrTheWholeImage()
     {
         ShapeMatch square = Parts.Teach(0)[0];
