@@ -29,11 +29,11 @@ namespace RenveBex
             HImage img = new HImage();
             GCHandle StrBytesPtr = GCHandle.Alloc(IBytes, GCHandleType.Pinned);
             IntPtr memImgHandle = StrBytesPtr.AddrOfPinnedObject();
-            if (StrBytesPtr.IsAllocated == true)
-                StrBytesPtr.Free();
 
             img.Dispose();
             img.GenImage1("byte", Width, Height, memImgHandle);
+            if (StrBytesPtr.IsAllocated == true)
+                StrBytesPtr.Free();
             // OutImage is built from img before img is disposed on the next lines, so the caller
             // owns OutImage.
             OutImage = new HImage(img);
@@ -56,11 +56,11 @@ namespace RenveBex
 
             GCHandle StrBytesPtr = GCHandle.Alloc(IBytes, GCHandleType.Pinned);
             IntPtr memImgHandle = StrBytesPtr.AddrOfPinnedObject();
-            if (StrBytesPtr.IsAllocated == true)
-                StrBytesPtr.Free();
 
             img.Dispose();
             img.GenImage1("byte", Width, Height, memImgHandle);
+            if (StrBytesPtr.IsAllocated == true)
+                StrBytesPtr.Free();
             OutImage.Dispose();
             HOperatorSet.CopyObj(img, out OutImage, 1, -1);
             img.Dispose();
@@ -591,7 +591,7 @@ namespace RenveBex
         {
             try
             {
-                using (FileStream MyFileStream = new FileStream(RootPath, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream MyFileStream = new FileStream(RootPath, FileMode.Create, FileAccess.Write))
                 {
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter MyBinaryFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                     MyBinaryFormatter.Serialize(MyFileStream, ModelParamArray);
@@ -2317,7 +2317,7 @@ namespace RenveBex
 
                     HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[1].m_ModelRegion, out Row1, out Column1, out Row2, out Column2);
                     height = (Row2.I - Row1.I) / 2 + (Row2.I - Row1.I) / 3;
-                    width = (Column2.I - Column1.I) / 2 + (Row2.I - Row1.I) / 3;
+                    width = (Column2.I - Column1.I) / 2 + (Column2.I - Column1.I) / 3;
                     int ModelCenterX = (int)(MyModelParam.FTPointsX.Min() + MyModelParam.FTPointsX.Max()) / 2;//获取模板x坐标
                     int ModelCenterY = (int)(MyModelParam.FTPointsY.Min() + MyModelParam.FTPointsY.Max()) / 2;
                     int RegionCenterX = (int)(Column1 + Column2) / 2;
