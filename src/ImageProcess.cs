@@ -75,20 +75,18 @@ namespace RenveBex
         {
             if (((H_image == null)))
                 return null;
-            IntPtr pBar = default(IntPtr);
-            IntPtr pGre = default(IntPtr);
             IntPtr pRed = default(IntPtr);
+            IntPtr pGre = default(IntPtr);
+            IntPtr pBlue = default(IntPtr);
             string cType = "";
             int w;
             int h;
             // Get the Halcon Image parameters
             HTuple ptrR = null, ptrG = null, ptrB = null, type = null, width = null, height = null;
             HOperatorSet.GetImagePointer3(H_image, out ptrR, out ptrG, out ptrB, out type, out width, out height);
-            // The names are swapped: pBar holds the first channel (ptrR) and pRed holds the third
-            // (ptrB). The pixel loop below relies on this pairing.
-            pBar = (IntPtr)ptrR;
+            pRed = (IntPtr)ptrR;
             pGre = (IntPtr)ptrG;
-            pRed = (IntPtr)ptrB;
+            pBlue = (IntPtr)ptrB;
             cType = type.S;
             w = (int)width.D;
             h = (int)height.D;
@@ -98,27 +96,27 @@ namespace RenveBex
             Bitmap ImageBitMap = new System.Drawing.Bitmap(w, h, PixelFormat.Format24bppRgb);
             // 重新定义图像大小新图像
             Rectangle rct = new System.Drawing.Rectangle(0, 0, w, h);
-            //        ' 锁定新建图像的内存段
+            // 锁定新建图像的内存段
 
             BitmapData ImageBmp = ImageBitMap.LockBits(rct, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            //// 算出尾部冗余字节数（计算新旧图像尾部冗余数）
+            // 算出尾部冗余字节数（计算新旧图像尾部冗余数）
 
             int padding = ImageBmp.Stride - w * 3;
-            //        ' 这里注意了格式化图像必须
+            // 这里注意了格式化图像必须
 
             IntPtr Scan0 = ImageBmp.Scan0;
-            //        ' 将非托管内存的图像复制到新建的托管图像中。
+            // 将非托管内存的图像复制到新建的托管图像中。
             int len = ImageBmp.Stride * ImageBmp.Height;
 
             byte[] rgbValues = new byte[len];
-            byte[] BValues = new byte[w * h];
-            byte[] GValues = new byte[w * h];
             byte[] RValues = new byte[w * h];
+            byte[] GValues = new byte[w * h];
+            byte[] BValues = new byte[w * h];
 
             // Each HALCON plane is w*h bytes, with no row padding.
-            Marshal.Copy(pBar, BValues, 0, w * h);
-            Marshal.Copy(pGre, GValues, 0, w * h);
             Marshal.Copy(pRed, RValues, 0, w * h);
+            Marshal.Copy(pGre, GValues, 0, w * h);
+            Marshal.Copy(pBlue, BValues, 0, w * h);
             int count = 0;
             int Index = 0;
             // The loop walks the HALCON planes continuously but skips the bitmap's row padding, so
@@ -127,11 +125,10 @@ namespace RenveBex
             {
                 for (int x = 0; x < w; x++)
                 {
-                    // RValues came from the third channel, so the first byte of each pixel is
-                    // blue. This matches Format24bppRgb, which stores pixels in memory as B, G, R.
-                    rgbValues[count] = RValues[Index];
+                    // Format24bppRgb stores each pixel in memory as B, G, R.
+                    rgbValues[count] = BValues[Index];
                     rgbValues[count + 1] = GValues[Index];
-                    rgbValues[count + 2] = BValues[Index];
+                    rgbValues[count + 2] = RValues[Index];
                     count += 3;
                     Index++;
                 }
@@ -156,18 +153,18 @@ namespace RenveBex
                 return null;
 
             }
-            IntPtr pBar = default(IntPtr);
-            IntPtr pGre = default(IntPtr);
             IntPtr pRed = default(IntPtr);
+            IntPtr pGre = default(IntPtr);
+            IntPtr pBlue = default(IntPtr);
             string cType = "";
             int w;
             int h;
             // Get the Halcon Image parameters
             HTuple ptrR = null, ptrG = null, ptrB = null, type = null, width = null, height = null;
             HOperatorSet.GetImagePointer3(H_image, out ptrR, out ptrG, out ptrB, out type, out width, out height);
-            pBar = (IntPtr)ptrR;
+            pRed = (IntPtr)ptrR;
             pGre = (IntPtr)ptrG;
-            pRed = (IntPtr)ptrB;
+            pBlue = (IntPtr)ptrB;
             cType = type.S;
             w = (int)width.D;
             h = (int)height.D;
@@ -175,35 +172,35 @@ namespace RenveBex
             Bitmap ImageBitMap = new System.Drawing.Bitmap(w, h, PixelFormat.Format24bppRgb);
             // 重新定义图像大小新图像
             Rectangle rct = new System.Drawing.Rectangle(0, 0, w, h);
-            //        ' 锁定新建图像的内存段
+            // 锁定新建图像的内存段
 
             BitmapData ImageBmp = ImageBitMap.LockBits(rct, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-            //// 算出尾部冗余字节数（计算新旧图像尾部冗余数）
+            // 算出尾部冗余字节数（计算新旧图像尾部冗余数）
 
             int padding = ImageBmp.Stride - w * 3;
-            //        ' 这里注意了格式化图像必须
+            // 这里注意了格式化图像必须
 
             IntPtr Scan0 = ImageBmp.Scan0;
-            //        ' 将非托管内存的图像复制到新建的托管图像中。
+            // 将非托管内存的图像复制到新建的托管图像中。
             int len = ImageBmp.Stride * ImageBmp.Height;
 
             byte[] rgbValues = new byte[len];
-            byte[] BValues = new byte[w * h];
-            byte[] GValues = new byte[w * h];
             byte[] RValues = new byte[w * h];
+            byte[] GValues = new byte[w * h];
+            byte[] BValues = new byte[w * h];
 
-            Marshal.Copy(pBar, BValues, 0, w * h);
-            Marshal.Copy(pGre, GValues, 0, w * h);
             Marshal.Copy(pRed, RValues, 0, w * h);
+            Marshal.Copy(pGre, GValues, 0, w * h);
+            Marshal.Copy(pBlue, BValues, 0, w * h);
             int count = 0;
             int Index = 0;
             for (int y = 0; y < h; y++)
             {
                 for (int x = 0; x < w; x++)
                 {
-                    rgbValues[count] = RValues[Index];
+                    rgbValues[count] = BValues[Index];
                     rgbValues[count + 1] = GValues[Index];
-                    rgbValues[count + 2] = BValues[Index];
+                    rgbValues[count + 2] = RValues[Index];
                     count += 3;
                     Index++;
                 }
@@ -348,38 +345,35 @@ namespace RenveBex
                     Bitmap ImageBitMap = new System.Drawing.Bitmap(w, h, PixelFormat.Format24bppRgb);
                     // 重新定义图像大小新图像
                     Rectangle rct = new System.Drawing.Rectangle(0, 0, w, h);
-                    //        ' 锁定新建图像的内存段
+                    // 锁定新建图像的内存段
 
                     BitmapData ImageBmp = ImageBitMap.LockBits(rct, ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
-                    //// 算出尾部冗余字节数（计算新旧图像尾部冗余数）
+                    // 算出尾部冗余字节数（计算新旧图像尾部冗余数）
 
                     int padding = ImageBmp.Stride - w * 3;
-                    //        ' 这里注意了格式化图像必须
+                    // 这里注意了格式化图像必须
 
                     IntPtr Scan0 = ImageBmp.Scan0;
-                    //        ' 将非托管内存的图像复制到新建的托管图像中。
+                    // 将非托管内存的图像复制到新建的托管图像中。
                     int len = ImageBmp.Stride * ImageBmp.Height;
 
                     byte[] rgbValues = new byte[len];
-                    byte[] BValues = new byte[w * h];
-                    byte[] GValues = new byte[w * h];
                     byte[] RValues = new byte[w * h];
+                    byte[] GValues = new byte[w * h];
+                    byte[] BValues = new byte[w * h];
 
-                    // As in GetBitmap, BValues receives the first channel and RValues the third.
-                    // The interleave loop below writes RValues first, which gives the bitmap's B,
-                    // G, R order.
-                    Marshal.Copy(ptrR.IP, BValues, 0, w * h);
+                    Marshal.Copy(ptrR.IP, RValues, 0, w * h);
                     Marshal.Copy(ptrG.IP, GValues, 0, w * h);
-                    Marshal.Copy(ptrB.IP, RValues, 0, w * h);
+                    Marshal.Copy(ptrB.IP, BValues, 0, w * h);
                     int count = 0;
                     int Index = 0;
                     for (int y = 0; y < h; y++)
                     {
                         for (int x = 0; x < w; x++)
                         {
-                            rgbValues[count] = RValues[Index];
+                            rgbValues[count] = BValues[Index];
                             rgbValues[count + 1] = GValues[Index];
-                            rgbValues[count + 2] = BValues[Index];
+                            rgbValues[count + 2] = RValues[Index];
                             count += 3;
                             Index++;
                         }
