@@ -2946,8 +2946,8 @@ namespace RenveBex
 
                 HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
                 HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
-                HTuple TuRow = new HTuple();
                 HTuple TuColumn = new HTuple();
+                HTuple TuRow = new HTuple();
                 HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
                 HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
                 HTuple ModelX11 = new HTuple();
@@ -3006,18 +3006,14 @@ namespace RenveBex
                             {
                                 for (int j = 1; j < IsChechMatch; j++)
                                 {
-                                    // AffineTransPoint2d returns x first, so TuRow receives the x
-                                    // (column) value and TuColumn the y (row) value. That is why
-                                    // TuColumn is passed as the row to the rectangle and cross
-                                    // calls.
-                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                                    HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                                    HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                                     HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[j].m_ModelRegion, out row1, out col1, out row2, out col2);
                                     // The window is the feature's model box plus 50 px in total,
                                     // split evenly: 25 px on each side.
                                     int height = (row2.I - row1.I + 50) / 2;
                                     int width = (col2.I - col1.I + 50) / 2;
-                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
                                     MatchImg1.Dispose();
                                     HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[j], out MatchImg1);
                                     // Each confirming feature searches only its reduced domain,
@@ -3118,12 +3114,12 @@ namespace RenveBex
                             HTuple col1 = null;
                             HTuple row2 = null;
                             HTuple col2 = null;
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                            HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                             HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out row1, out col1, out row2, out col2);
                             int height = (row2.I - row1.I + 50) / 2;
                             int width = (col2.I - col1.I + 50) / 2;
-                            HOperatorSet.GenRectangle1(out RectangleTemples[0], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                            HOperatorSet.GenRectangle1(out RectangleTemples[0], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
                             MatchImg1.Dispose();
                             HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[0], out MatchImg1);
                             MyShapeMatchsAll[0].m_Image = MatchImg1;
@@ -3159,12 +3155,12 @@ namespace RenveBex
                                 // feature is not searched in this mode.
                                 for (int j = 2; j < IsChechMatch - 1; j++)                //每个特征都作为参考模板
                                 {
-                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                                    HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                                    HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                                     HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[j].m_ModelRegion, out row1, out col1, out row2, out col2);
                                     height = (row2.I - row1.I + 50) / 2;
                                     width = (col2.I - col1.I + 50) / 2;
-                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
                                     MatchImg1.Dispose();
                                     HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[j], out MatchImg1);
                                     MyShapeMatchsAll[j].m_Image = MatchImg1;                                 //设置主特征的图像源
@@ -3261,16 +3257,16 @@ namespace RenveBex
                             HTuple col1 = null;
                             HTuple row2 = null;
                             HTuple col2 = null;
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                            HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                             HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[IsChechMatch - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
                             // The angle feature gets a wider window: its box plus 300 px, or 150
                             // px on each side.
                             int height = (row2.I - row1.I + 300) / 2;
                             int width = (col2.I - col1.I + 300) / 2;
 
-                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuColumn - height
-                                , TuRow - width, TuColumn + height, TuRow + width);
+                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuRow - height
+                                , TuColumn - width, TuRow + height, TuColumn + width);
                             MatchImg1.Dispose();
                             HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[IsChechMatch - 1], out MatchImg1);
                             MyShapeMatchsAll[IsChechMatch - 1].m_Image = MatchImg1;
@@ -3294,8 +3290,8 @@ namespace RenveBex
                                 HOperatorSet.GenCrossContourXld(out regions[IsChechMatch - 1], m_y, m_x, 50, m_angle);
                                 // ModelX11/ModelY11 keep the predicted position of the angle
                                 // feature, and moveX11/moveY11 keep where it was found.
-                                ModelX11 = TuRow;    //求得此时特征2在相机中的坐标
-                                ModelY11 = TuColumn;
+                                ModelX11 = TuColumn;    //求得此时特征2在相机中的坐标
+                                ModelY11 = TuRow;
                                 moveX11 = matchRes_X1[0];
                                 moveY11 = matchRes_Y1[0];
                             }
@@ -3310,12 +3306,12 @@ namespace RenveBex
                                 // main feature and the last index is the angle feature.
                                 for (int j = 1; j < IsChechMatch - 1; j++)                //第一个跳过，最后一个是低于的
                                 {
-                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                                    HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                                    HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                                     HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[j].m_ModelRegion, out row1, out col1, out row2, out col2);
                                     height = (row2.I - row1.I + 50) / 2;
                                     width = (col2.I - col1.I + 50) / 2;
-                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
 
                                     MatchImg1.Dispose();
                                     HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[j], out MatchImg1);
@@ -3423,12 +3419,12 @@ namespace RenveBex
                             HTuple col1 = null;
                             HTuple row2 = null;
                             HTuple col2 = null;
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                            HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                             HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out row1, out col1, out row2, out col2);
                             int height = (row2.I - row1.I + 50) / 2;
                             int width = (col2.I - col1.I + 50) / 2;
-                            HOperatorSet.GenRectangle1(out RectangleTemples[0], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                            HOperatorSet.GenRectangle1(out RectangleTemples[0], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
 
 
                             MatchImg1.Dispose();
@@ -3459,13 +3455,13 @@ namespace RenveBex
                             }
 
 
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                            HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                             HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[IsChechMatch - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
                             // The angle feature's window is its box plus 300 px, as in mode 3.
                             height = (row2.I - row1.I + 300) / 2;
                             width = (col2.I - col1.I + 300) / 2;
-                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
 
                             MatchImg1.Dispose();
                             HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[IsChechMatch - 1], out MatchImg1);
@@ -3488,8 +3484,8 @@ namespace RenveBex
                                 m_angle = matchRes_Theat1[0];
                                 regions[IsChechMatch - 1].Dispose();
                                 HOperatorSet.GenCrossContourXld(out regions[IsChechMatch - 1], m_y, m_x, 50, m_angle);
-                                ModelX11 = TuRow;    //求得此时特征2在相机中的坐标
-                                ModelY11 = TuColumn;
+                                ModelX11 = TuColumn;    //求得此时特征2在相机中的坐标
+                                ModelY11 = TuRow;
                                 moveX11 = matchRes_X1[0];
                                 moveY11 = matchRes_Y1[0];
                             }
@@ -3502,12 +3498,12 @@ namespace RenveBex
                             {
                                 for (int j = 2; j < IsChechMatch - 1; j++)                //第1个右箭头和第IsChechMatch - 1个往下小箭头，这两个不要
                                 {
-                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuRow, out TuColumn); //求在相机中的坐标
-                                    HOperatorSet.GenCrossContourXld(out Cross1, TuColumn, TuRow, 50, 0);
+                                    HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                                    HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
                                     HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[j].m_ModelRegion, out row1, out col1, out row2, out col2);
                                     height = (row2.I - row1.I + 50) / 2;
                                     width = (col2.I - col1.I + 50) / 2;
-                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuColumn - height, TuRow - width, TuColumn + height, TuRow + width);
+                                    HOperatorSet.GenRectangle1(out RectangleTemples[j], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
 
                                     MatchImg1.Dispose();
                                     HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[j], out MatchImg1);
