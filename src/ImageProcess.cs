@@ -933,7 +933,6 @@ namespace RenveBex
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
 
             try
             {
@@ -1120,7 +1119,6 @@ namespace RenveBex
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
 
             try
             {
@@ -1372,11 +1370,11 @@ namespace RenveBex
             HOperatorSet.GenEmptyObj(out matchImage1_2);
             HOperatorSet.GenEmptyObj(out matchImage1_1);
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
+            int FeatureCount = MyModelParam.FTCount;
             try
             {
                 Logger.Instance.WriteLog("------------ImageProcess---进入左右匹配------", Logger.LogType.Info);
-                if (IsChechMatch < 2)
+                if (FeatureCount < 2)
                 {
                     MessageBox.Show("区分左右匹配需要至少2个特征框");
                     MatchResNums = 0;
@@ -1648,7 +1646,7 @@ namespace RenveBex
             HOperatorSet.GenEmptyObj(out matchImage1_1);
             HOperatorSet.GenEmptyObj(out matchImage1_2);
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
+            int FeatureCount = MyModelParam.FTCount;
 
             ArrayList ModelPX11 = new ArrayList();
             ArrayList ModelPY11 = new ArrayList();
@@ -1670,7 +1668,7 @@ namespace RenveBex
             ModelPY11.Clear();
             try
             {
-                if (IsChechMatch < 2)
+                if (FeatureCount < 2)
                 {
                     MessageBox.Show("区分角度匹配需要至少2个搜索框");
                     MatchResNums = 0;
@@ -1984,7 +1982,7 @@ namespace RenveBex
             HOperatorSet.GenEmptyObj(out matchImage1_1);
             HOperatorSet.GenEmptyObj(out matchImage1_2);
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
+            int FeatureCount = MyModelParam.FTCount;
 
             ArrayList ModelPX11 = new ArrayList();
             ArrayList ModelPY11 = new ArrayList();
@@ -2003,7 +2001,7 @@ namespace RenveBex
             ModelPY11.Clear();
             try
             {
-                if (IsChechMatch < 2)
+                if (FeatureCount < 2)
                 {
                     MessageBox.Show("区分角度匹配需要至少2个搜索框");
                     MatchResNums = 0;
@@ -2282,7 +2280,6 @@ namespace RenveBex
             }
             HOperatorSet.GenEmptyObj(out matchImage1_2);
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
 
             ArrayList ModelPX11 = new ArrayList();                  //计算主特征中心值与角度特征中心值的最长斜率
             ArrayList ModelPY11 = new ArrayList();
@@ -2637,7 +2634,7 @@ namespace RenveBex
             }
             HOperatorSet.GenEmptyObj(out matchImage1_2);
             int MatchNum = 0;
-            int IsChechMatch = MyModelParam.FTCount;
+            int FeatureCount = MyModelParam.FTCount;
 
             ArrayList ModelPX11 = new ArrayList();                  //计算主特征中心值与角度特征中心值的最长斜率
             ArrayList ModelPY11 = new ArrayList();
@@ -2656,7 +2653,7 @@ namespace RenveBex
             ModelPY11.Clear();
             try
             {
-                if (IsChechMatch < 3)
+                if (FeatureCount < 3)
                 {
                     MessageBox.Show("区分左右角度匹配需要至少3个搜索框", "提示", MessageBoxButtons.OK, MessageBoxIcon.None, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
                     MatchResNums = 0;
@@ -2969,7 +2966,7 @@ namespace RenveBex
                 }
 
                 int matchNum = 0;
-                int IsChechMatch = MyModelParam.FTCount;                                //判断特征个数
+                int FeatureCount = MyModelParam.FTCount;                                //判断特征个数
 
                 if (MyModelParam.MatchMode == 1)
                 {                                 //只匹配一个特征，用于多组特征时
@@ -3002,9 +2999,9 @@ namespace RenveBex
                             HTuple col1 = null;
                             HTuple row2 = null;
                             HTuple col2 = null;
-                            if (IsChechMatch > 1)      //大于一个的时候才用，如果小于等于一个的时候就等于全图搜索了
+                            if (FeatureCount > 1)      //大于一个的时候才用，如果小于等于一个的时候就等于全图搜索了
                             {
-                                for (int j = 1; j < IsChechMatch; j++)
+                                for (int j = 1; j < FeatureCount; j++)
                                 {
                                     HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                                     HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
@@ -3077,7 +3074,7 @@ namespace RenveBex
 
                 else if (MyModelParam.MatchMode == 2)
                 {
-                    if (IsChechMatch < 2)
+                    if (FeatureCount < 2)
                     {
                         MessageBox.Show("区分左右匹配需要至少2个搜索框");
                         MatchResNums = 0;
@@ -3148,12 +3145,12 @@ namespace RenveBex
                                 Go = false;
                             }
 
-                            if (IsChechMatch > 2)      //大于2个的时候才用，先左右后角度定位
+                            if (FeatureCount > 2)      //大于2个的时候才用，先左右后角度定位
                             {
 
                                 // Only features 2 to FTCount-2 are extra confirmations; the last
                                 // feature is not searched in this mode.
-                                for (int j = 2; j < IsChechMatch - 1; j++)                //每个特征都作为参考模板
+                                for (int j = 2; j < FeatureCount - 1; j++)                //每个特征都作为参考模板
                                 {
                                     HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                                     HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
@@ -3219,7 +3216,7 @@ namespace RenveBex
                 }
                 else if (MyModelParam.MatchMode == 3)
                 {
-                    if (IsChechMatch < 2)
+                    if (FeatureCount < 2)
                     {
                         MessageBox.Show("区分角度匹配需要至少2个搜索框");
                         MatchResNums = 0;
@@ -3257,37 +3254,37 @@ namespace RenveBex
                             HTuple col1 = null;
                             HTuple row2 = null;
                             HTuple col2 = null;
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[FeatureCount - 1].m_ModelX, MyShapeMatchsAll[FeatureCount - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                             HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
-                            HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[IsChechMatch - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
+                            HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[FeatureCount - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
                             // The angle feature gets a wider window: its box plus 300 px, or 150
                             // px on each side.
                             int height = (row2.I - row1.I + 300) / 2;
                             int width = (col2.I - col1.I + 300) / 2;
 
-                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuRow - height
+                            HOperatorSet.GenRectangle1(out RectangleTemples[FeatureCount - 1], TuRow - height
                                 , TuColumn - width, TuRow + height, TuColumn + width);
                             MatchImg1.Dispose();
-                            HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[IsChechMatch - 1], out MatchImg1);
-                            MyShapeMatchsAll[IsChechMatch - 1].m_Image = MatchImg1;
+                            HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[FeatureCount - 1], out MatchImg1);
+                            MyShapeMatchsAll[FeatureCount - 1].m_Image = MatchImg1;
 
-                            if (MyShapeMatchsAll[IsChechMatch - 1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
+                            if (MyShapeMatchsAll[FeatureCount - 1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                             {
-                                int MatchResNum1 = MyShapeMatchsAll[IsChechMatch - 1].m_x.GetLength(0);
+                                int MatchResNum1 = MyShapeMatchsAll[FeatureCount - 1].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
                                 double[] matchRes_Theat1 = new double[MatchResNum1];
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
-                                    matchRes_X1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_x[j];
-                                    matchRes_Y1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_angle[j];
+                                    matchRes_X1[j] = MyShapeMatchsAll[FeatureCount - 1].m_x[j];
+                                    matchRes_Y1[j] = MyShapeMatchsAll[FeatureCount - 1].m_y[j];
+                                    matchRes_Theat1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
                                 m_angle = matchRes_Theat1[0];
-                                regions[IsChechMatch - 1].Dispose();
-                                HOperatorSet.GenCrossContourXld(out regions[IsChechMatch - 1], m_y, m_x, 50, m_angle);
+                                regions[FeatureCount - 1].Dispose();
+                                HOperatorSet.GenCrossContourXld(out regions[FeatureCount - 1], m_y, m_x, 50, m_angle);
                                 // ModelX11/ModelY11 keep the predicted position of the angle
                                 // feature, and moveX11/moveY11 keep where it was found.
                                 ModelX11 = TuColumn;    //求得此时特征2在相机中的坐标
@@ -3300,11 +3297,11 @@ namespace RenveBex
                                 Go = false;
                             }
 
-                            if (IsChechMatch > 2)      //大于2个的时候才用，先左右后角度定位
+                            if (FeatureCount > 2)      //大于2个的时候才用，先左右后角度定位
                             {
                                 // Features 1 to FTCount-2 are only confirmations; index 0 is the
                                 // main feature and the last index is the angle feature.
-                                for (int j = 1; j < IsChechMatch - 1; j++)                //第一个跳过，最后一个是低于的
+                                for (int j = 1; j < FeatureCount - 1; j++)                //第一个跳过，最后一个是低于的
                                 {
                                     HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                                     HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
@@ -3379,7 +3376,7 @@ namespace RenveBex
                 }
                 else if (MyModelParam.MatchMode == 4)
                 {
-                    if (IsChechMatch < 3)
+                    if (FeatureCount < 3)
                     {
                         MessageBox.Show("区分左右角度匹配需要至少3个搜索框");
                         MatchResNums = 0;
@@ -3455,35 +3452,35 @@ namespace RenveBex
                             }
 
 
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[IsChechMatch - 1].m_ModelX, MyShapeMatchsAll[IsChechMatch - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[FeatureCount - 1].m_ModelX, MyShapeMatchsAll[FeatureCount - 1].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                             HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
-                            HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[IsChechMatch - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
+                            HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[FeatureCount - 1].m_ModelRegion, out row1, out col1, out row2, out col2);
                             // The angle feature's window is its box plus 300 px, as in mode 3.
                             height = (row2.I - row1.I + 300) / 2;
                             width = (col2.I - col1.I + 300) / 2;
-                            HOperatorSet.GenRectangle1(out RectangleTemples[IsChechMatch - 1], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
+                            HOperatorSet.GenRectangle1(out RectangleTemples[FeatureCount - 1], TuRow - height, TuColumn - width, TuRow + height, TuColumn + width);
 
                             MatchImg1.Dispose();
-                            HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[IsChechMatch - 1], out MatchImg1);
-                            MyShapeMatchsAll[IsChechMatch - 1].m_Image = MatchImg1;
+                            HOperatorSet.ReduceDomain(MatchImage, RectangleTemples[FeatureCount - 1], out MatchImg1);
+                            MyShapeMatchsAll[FeatureCount - 1].m_Image = MatchImg1;
 
-                            if (MyShapeMatchsAll[IsChechMatch - 1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
+                            if (MyShapeMatchsAll[FeatureCount - 1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                             {
-                                int MatchResNum1 = MyShapeMatchsAll[IsChechMatch - 1].m_x.GetLength(0);
+                                int MatchResNum1 = MyShapeMatchsAll[FeatureCount - 1].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
                                 double[] matchRes_Theat1 = new double[MatchResNum1];
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
-                                    matchRes_X1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_x[j];
-                                    matchRes_Y1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[IsChechMatch - 1].m_angle[j];
+                                    matchRes_X1[j] = MyShapeMatchsAll[FeatureCount - 1].m_x[j];
+                                    matchRes_Y1[j] = MyShapeMatchsAll[FeatureCount - 1].m_y[j];
+                                    matchRes_Theat1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
                                 m_angle = matchRes_Theat1[0];
-                                regions[IsChechMatch - 1].Dispose();
-                                HOperatorSet.GenCrossContourXld(out regions[IsChechMatch - 1], m_y, m_x, 50, m_angle);
+                                regions[FeatureCount - 1].Dispose();
+                                HOperatorSet.GenCrossContourXld(out regions[FeatureCount - 1], m_y, m_x, 50, m_angle);
                                 ModelX11 = TuColumn;    //求得此时特征2在相机中的坐标
                                 ModelY11 = TuRow;
                                 moveX11 = matchRes_X1[0];
@@ -3494,9 +3491,9 @@ namespace RenveBex
                                 Go = false;
                             }
 
-                            if (IsChechMatch > 3)      //大于3个的时候才用，先左右后角度定位
+                            if (FeatureCount > 3)      //大于3个的时候才用，先左右后角度定位
                             {
-                                for (int j = 2; j < IsChechMatch - 1; j++)                //第1个右箭头和第IsChechMatch - 1个往下小箭头，这两个不要
+                                for (int j = 2; j < FeatureCount - 1; j++)                //第1个右箭头和第IsChechMatch - 1个往下小箭头，这两个不要
                                 {
                                     HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                                     HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
