@@ -314,9 +314,8 @@ namespace RenveBex
             {
                 dWidth = 0;
                 dHeight = 0;
-                Bitmap bitMap = null;
                 System.Windows.Forms.MessageBox.Show(e.Message);
-                return bitMap;
+                return null;
             }
         }
         /// <summary>
@@ -441,9 +440,8 @@ namespace RenveBex
             {
                 dWidth = 0;
                 dHeight = 0;
-                Bitmap bitMap = null;
                 System.Windows.Forms.MessageBox.Show(e.Message);
-                return bitMap;
+                return null;
             }
         }
         /// <summary>
@@ -548,14 +546,9 @@ namespace RenveBex
                 HOperatorSet.GenEmptyObj(out tempXLD_ModelRegions);
                 HOperatorSet.GenEmptyObj(out tempXLD_ModelRegion_);
 
-                HTuple tup_Y = new HTuple();
-                HTuple tup_X = new HTuple();
-                tup_Y = Y;
-                tup_X = X;
-
                 tempXLD_ModelRegion.Dispose();
                 // HALCON takes rows before columns, so Y is passed first.
-                HOperatorSet.GenContourPolygonXld(out tempXLD_ModelRegion, tup_Y, tup_X);
+                HOperatorSet.GenContourPolygonXld(out tempXLD_ModelRegion, Y, X);
 
                 tempXLD_ModelRegions.Dispose();
                 HOperatorSet.CloseContoursXld(tempXLD_ModelRegion, out tempXLD_ModelRegions);
@@ -926,11 +919,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             //通过定位后的坐标修正模板，将偏移信息传递给特征匹配框对应的坐标信息中
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
-            HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
             HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
             HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
-            HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
-            HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
             int MatchNum = 0;
 
@@ -1112,11 +1102,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             //通过定位后的坐标修正模板，将偏移信息传递给特征匹配框对应的坐标信息中
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
-            HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
             HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
             HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
-            HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
-            HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
             int MatchNum = 0;
 
@@ -1169,7 +1156,6 @@ namespace RenveBex
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
                     double[] matchRes_Theat = new double[MatchResNum];
-                    HObject hObject = new HObject();
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         Go = true;
@@ -1501,7 +1487,6 @@ namespace RenveBex
                         // and only its first result is read.
                         if (MyShapeMatchsAll[0].ShapeModelMatch(MatchScore2, 0, MatchAngle2, MatchGreediness2))
                         {
-                            int MatchResNum2 = MyShapeMatchsAll[0].m_x.GetLength(0);
                             m_x = MyShapeMatchsAll[0].m_x[0];
                             m_y = MyShapeMatchsAll[0].m_y[0];
                             m_angle = MyShapeMatchsAll[0].m_angle[0];
@@ -1628,11 +1613,8 @@ namespace RenveBex
             HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
             HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
-            HTuple ModelY11 = new HTuple();
-            HTuple ModelX11 = new HTuple();
             HTuple moveY11 = new HTuple();
             HTuple moveX11 = new HTuple();
-            HTuple hv_AngleLL11 = new HTuple();
 
 
             HObject matchImage1_1, matchImage1_2;
@@ -1820,19 +1802,15 @@ namespace RenveBex
 
                         if (MyShapeMatchsAll[1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                         {
-                            int MatchResNum2 = MyShapeMatchsAll[1].m_x.GetLength(0);
                             m_x = MyShapeMatchsAll[1].m_x[0];
                             m_y = MyShapeMatchsAll[1].m_y[0];
                             m_angle = MyShapeMatchsAll[1].m_angle[0];
                             Matchscore1.Add(MyShapeMatchsAll[1].m_score[0]);
                             regions[1].Dispose();
                             HOperatorSet.GenCrossContourXld(out regions[1], m_y, m_x, 50, m_angle);
-                            // ModelX11/ModelY11 keep the predicted position of feature 1, and
-                            // moveX11/moveY11 keep its found position.
-                            ModelX11 = hv_AmtchCenterX;//求得此时特征2在相机中的坐标
-                            ModelY11 = hv_AmtchCenterY;
-                            moveX11 = (HTuple)m_x;
-                            moveY11 = (HTuple)m_y;
+                            // moveX11/moveY11 keep feature 1's found position.
+                            moveX11 = m_x;
+                            moveY11 = m_y;
                         }
                         else
                         {
@@ -2110,7 +2088,6 @@ namespace RenveBex
 
                         if (MyShapeMatchsAll[1].ShapeModelMatch(MatchScore, 0, MatchAngle, MatchGreediness) == true)
                         {
-                            int MatchResNum2 = MyShapeMatchsAll[1].m_x.GetLength(0);
                             m_x = MyShapeMatchsAll[1].m_x[0];
                             m_y = MyShapeMatchsAll[1].m_y[0];
                             m_angle = MyShapeMatchsAll[1].m_angle[0];
@@ -2119,8 +2096,8 @@ namespace RenveBex
                             HOperatorSet.GenCrossContourXld(out regions[1], m_y, m_x, 50, m_angle);
                             ModelX11 = hv_AmtchCenterX;//求得此时特征2在相机中的坐标
                             ModelY11 = hv_AmtchCenterY;
-                            moveX11 = (HTuple)m_x;
-                            moveY11 = (HTuple)m_y;
+                            moveX11 = m_x;
+                            moveY11 = m_y;
                         }
                         else
                         {
@@ -2266,11 +2243,8 @@ namespace RenveBex
             HTuple hv_AmtchCenterY = null;	//匹配中心Y坐标
             HTuple CountersPX = null;	    //轮廓数组X坐标
             HTuple CountersPY = null;	    //轮廓数组Y坐标
-            HTuple ModelY11 = null;
-            HTuple ModelX11 = null;
             HTuple moveY11 = null;
             HTuple moveX11 = null;
-            HTuple hv_AngleLL11 = null;
             HObject matchImage1_2;
             // Exactly three windows are used, one per feature, whatever FTCount is.
             HObject[] rectangles = new HObject[3];
@@ -2444,7 +2418,6 @@ namespace RenveBex
                         // its first result counts.
                         if (MyShapeMatchsAll[0].ShapeModelMatch(MatchScore2, 0, MatchAngle2, MatchGreediness2) == true)
                         {
-                            int MatchResNum2 = MyShapeMatchsAll[0].m_x.GetLength(0);
                             m_x = MyShapeMatchsAll[0].m_x[0];
                             m_y = MyShapeMatchsAll[0].m_y[0];
                             m_angle = MyShapeMatchsAll[0].m_angle[0];
@@ -2484,12 +2457,9 @@ namespace RenveBex
                             m_y = MyShapeMatchsAll[2].m_y[0];
                             m_angle = MyShapeMatchsAll[2].m_angle[0];
                             Matchscore1.Add(MyShapeMatchsAll[2].m_score[0]);
-                            // ModelX11/ModelY11 hold feature 2's predicted position and
-                            // moveX11/moveY11 hold its found position.
-                            ModelX11 = hv_AmtchCenterX;//求得此时特征3在相机中的坐标
-                            ModelY11 = hv_AmtchCenterY;
-                            moveX11 = (HTuple)m_x;
-                            moveY11 = (HTuple)m_y;
+                            // moveX11/moveY11 hold feature 2's found position.
+                            moveX11 = m_x;
+                            moveY11 = m_y;
                         }
                         else
                         {
@@ -2765,7 +2735,6 @@ namespace RenveBex
 
                         if (MyShapeMatchsAll[0].ShapeModelMatch(MatchScore2, 0, MatchAngle2, MatchGreediness2) == true)
                         {
-                            int MatchResNum2 = MyShapeMatchsAll[0].m_x.GetLength(0);
                             m_x = MyShapeMatchsAll[0].m_x[0];
                             m_y = MyShapeMatchsAll[0].m_y[0];
                             m_angle = MyShapeMatchsAll[0].m_angle[0];
@@ -2803,8 +2772,8 @@ namespace RenveBex
                             Matchscore1.Add(MyShapeMatchsAll[2].m_score[0]);
                             ModelX11 = hv_AmtchCenterX;//求得此时特征3在相机中的坐标
                             ModelY11 = hv_AmtchCenterY;
-                            moveX11 = (HTuple)m_x;
-                            moveY11 = (HTuple)m_y;
+                            moveX11 = m_x;
+                            moveY11 = m_y;
                         }
                         else
                         {
@@ -2977,7 +2946,6 @@ namespace RenveBex
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
                         double[] matchRes_Theat = new double[MatchResNum];
-                        HObject hoRegion = new HObject();
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
@@ -3090,7 +3058,6 @@ namespace RenveBex
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
                         double[] matchRes_Theat = new double[MatchResNum];
-                        HObject hoRegion = new HObject();
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
@@ -3232,7 +3199,6 @@ namespace RenveBex
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
                         double[] matchRes_Theat = new double[MatchResNum];
-                        HObject hoRegion = new HObject();
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
