@@ -919,8 +919,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             //通过定位后的坐标修正模板，将偏移信息传递给特征匹配框对应的坐标信息中
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
-            HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = new HTuple();	//匹配中心X坐标
+            HTuple hv_MatchCenterY = new HTuple();	//匹配中心Y坐标
 
             int MatchNum = 0;
 
@@ -1026,13 +1026,13 @@ namespace RenveBex
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
 
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyModelParam.CounterPointsX, MyModelParam.CounterPointsY, out hv_AmtchCenterX, out hv_AmtchCenterY);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyModelParam.CounterPointsX, MyModelParam.CounterPointsY, out hv_MatchCenterX, out hv_MatchCenterY);
                             if (MyModelParam.IsChekSecondPos == 1)
                             {
                                 // The optional second check may move the points and can reject the
                                 // match. On rejection, both the count and the score just added are
                                 // rolled back.
-                                if (SecondMatch(MyShapeMatchsAll[0].m_Image, ref hv_AmtchCenterX, ref hv_AmtchCenterY, MyModelParam.SecondPosMinGray, MyModelParam.SecondPosMaxGray, i) == false)
+                                if (SecondMatch(MyShapeMatchsAll[0].m_Image, ref hv_MatchCenterX, ref hv_MatchCenterY, MyModelParam.SecondPosMinGray, MyModelParam.SecondPosMaxGray, i) == false)
                                 {
                                     MatchNum--;
                                     MatchScores.RemoveAt(MatchScores.Count - 1);
@@ -1046,10 +1046,10 @@ namespace RenveBex
                             System.Array.Resize(ref AllCountersPY, k1 + MyModelParam.CounterPointsY.Length);
                             // The loop bound uses the transformed point count, which equals
                             // CounterPointsX.Length.
-                            for (int n = k1; n < k1 + hv_AmtchCenterX.Length; n++)
+                            for (int n = k1; n < k1 + hv_MatchCenterX.Length; n++)
                             {
-                                AllCountersPX[n] = (hv_AmtchCenterX[n - k1]).D;
-                                AllCountersPY[n] = (hv_AmtchCenterY[n - k1]).D;
+                                AllCountersPX[n] = (hv_MatchCenterX[n - k1]).D;
+                                AllCountersPY[n] = (hv_MatchCenterY[n - k1]).D;
                             }
                             k1 = AllCountersPX.Length;
                             Logger.Instance.WriteLog($"ImageProcess：---AllCountersPX.Length变化后的长度：{AllCountersPX.Length}------", Logger.LogType.Info);
@@ -1102,8 +1102,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             //通过定位后的坐标修正模板，将偏移信息传递给特征匹配框对应的坐标信息中
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
-            HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = new HTuple();	//匹配中心X坐标
+            HTuple hv_MatchCenterY = new HTuple();	//匹配中心Y坐标
 
             int MatchNum = 0;
 
@@ -1180,16 +1180,16 @@ namespace RenveBex
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
 
-                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyModelParam.CounterPointsX, MyModelParam.CounterPointsY, out hv_AmtchCenterX, out hv_AmtchCenterY);
+                            HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyModelParam.CounterPointsX, MyModelParam.CounterPointsY, out hv_MatchCenterX, out hv_MatchCenterY);
 
                             //将模板的中心变换来的点加到轮廓数组中
                             System.Array.Resize(ref AllCountersPX, k1 + MyModelParam.CounterPointsX.Length);//扩容
                             System.Array.Resize(ref AllCountersPY, k1 + MyModelParam.CounterPointsY.Length);
 
-                            for (int n = k1; n < k1 + hv_AmtchCenterX.Length; n++)
+                            for (int n = k1; n < k1 + hv_MatchCenterX.Length; n++)
                             {
-                                AllCountersPX[n] = (hv_AmtchCenterX[n - k1]).D;
-                                AllCountersPY[n] = (hv_AmtchCenterY[n - k1]).D;
+                                AllCountersPX[n] = (hv_MatchCenterX[n - k1]).D;
+                                AllCountersPY[n] = (hv_MatchCenterY[n - k1]).D;
                             }
                             k1 = AllCountersPX.Length;
 
@@ -1338,8 +1338,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
             HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
-            HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = new HTuple();	//匹配中心X坐标
+            HTuple hv_MatchCenterY = new HTuple();	//匹配中心Y坐标
             HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
@@ -1461,8 +1461,8 @@ namespace RenveBex
                         HTuple hv_Column2 = null;
                         // Projects feature 0's taught reference point into the current image using
                         // the main feature's pose.
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_AmtchCenterY, hv_AmtchCenterX, 50, 0);
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
+                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         // The half-size is 1/2 + 1/3 of the model box, using integer division. For
@@ -1470,7 +1470,7 @@ namespace RenveBex
                         // high.
                         int height = (hv_Row2.I - hv_Row1.I) / 2 + (hv_Row2.I - hv_Row1.I) / 3;
                         int width = (hv_Column2.I - hv_Column1.I) / 2 + (hv_Column2.I - hv_Column1.I) / 3;
-                        HOperatorSet.GenRectangle1(out rectangles[0], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[0], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         matchImage1_1.Dispose();
                         // Painting the complement with 255 turns everything outside the window
                         // white, so the secondary search can only succeed inside it while keeping
@@ -1609,8 +1609,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
             HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
-            HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = new HTuple();	//匹配中心X坐标
+            HTuple hv_MatchCenterY = new HTuple();	//匹配中心Y坐标
             HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
             HTuple moveY11 = new HTuple();
@@ -1772,8 +1772,8 @@ namespace RenveBex
                         HTuple hv_Column1 = null;
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_AmtchCenterY, hv_AmtchCenterX, 50, 0);
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
+                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[1].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
@@ -1792,7 +1792,7 @@ namespace RenveBex
                         }
 
 
-                        HOperatorSet.GenRectangle1(out rectangles[1], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[1], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         matchImage1_1.Dispose();
                         HOperatorSet.Complement(rectangles[1], out rectangles[1]);
                         HOperatorSet.PaintRegion(rectangles[1], MatchImage, out matchImage1_1, 255, "fill");
@@ -1938,8 +1938,8 @@ namespace RenveBex
             //通过定位后的坐标修正模板，将偏移信息传递给特征匹配框对应的坐标信息中
             HTuple hv_Mat2D_Tran = new HTuple();      //描述模板的中心位置
             HTuple hv_Mat2d = new HTuple();	        //描述仿射变换的齐次矩阵	
-            HTuple hv_AmtchCenterX = new HTuple();	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = new HTuple();	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = new HTuple();	//匹配中心X坐标
+            HTuple hv_MatchCenterY = new HTuple();	//匹配中心Y坐标
             HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
             HTuple ModelY11 = new HTuple();
@@ -2058,8 +2058,8 @@ namespace RenveBex
                         HTuple hv_Column1 = null;
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_AmtchCenterY, hv_AmtchCenterX, 50, 0);
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
+                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[1].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
@@ -2078,7 +2078,7 @@ namespace RenveBex
                         }
 
 
-                        HOperatorSet.GenRectangle1(out rectangles[1], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[1], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         matchImage1_1.Dispose();
                         HOperatorSet.Complement(rectangles[1], out rectangles[1]);
                         HOperatorSet.PaintRegion(rectangles[1], MatchImage, out matchImage1_1, 255, "fill");
@@ -2094,8 +2094,8 @@ namespace RenveBex
                             Matchscore1.Add(MyShapeMatchsAll[1].m_score[0]);
                             regions[1].Dispose();
                             HOperatorSet.GenCrossContourXld(out regions[1], m_y, m_x, 50, m_angle);
-                            ModelX11 = hv_AmtchCenterX;//求得此时特征2在相机中的坐标
-                            ModelY11 = hv_AmtchCenterY;
+                            ModelX11 = hv_MatchCenterX;//求得此时特征2在相机中的坐标
+                            ModelY11 = hv_MatchCenterY;
                             moveX11 = m_x;
                             moveY11 = m_y;
                         }
@@ -2239,8 +2239,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             HTuple hv_Mat2D_Tran = null;      //描述模板的中心位置
             HTuple hv_Mat2d = null;	        //描述仿射变换的齐次矩阵	
-            HTuple hv_AmtchCenterX = null;	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = null;	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = null;	//匹配中心X坐标
+            HTuple hv_MatchCenterY = null;	//匹配中心Y坐标
             HTuple CountersPX = null;	    //轮廓数组X坐标
             HTuple CountersPY = null;	    //轮廓数组Y坐标
             HTuple moveY11 = null;
@@ -2381,7 +2381,7 @@ namespace RenveBex
                         HTuple hv_Column1 = null;
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         int height;
                         int width;
@@ -2397,7 +2397,7 @@ namespace RenveBex
                         }
 
 
-                        HOperatorSet.GenRectangle1(out rectangles[0], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[0], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         matchImage1_2.Dispose();
                         HOperatorSet.Complement(rectangles[0], out rectangles[0]);
                         HOperatorSet.PaintRegion(rectangles[0], MatchImage, out matchImage1_2, 255, "fill");
@@ -2429,7 +2429,7 @@ namespace RenveBex
                         }
 
                         // The pose of feature 1 also predicts feature 2's window.
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[2].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         if (MyModelParam.M_IsRouteMatch)
                         {
@@ -2442,7 +2442,7 @@ namespace RenveBex
                             width = (hv_Column2.I - hv_Column1.I) / 2 + (int)(ModelPX2 - ModelPX1) / 3;
                         }
 
-                        HOperatorSet.GenRectangle1(out rectangles[2], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[2], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         MyShapeMatchsAll[2].m_Image.Dispose();
                         HOperatorSet.Complement(rectangles[2], out rectangles[2]);
                         HOperatorSet.PaintRegion(rectangles[2], MatchImage, out MyShapeMatchsAll[2].m_Image, 255, "fill");
@@ -2587,8 +2587,8 @@ namespace RenveBex
             double MatchGreediness = MyModelParam.Greediness;
             HTuple hv_Mat2D_Tran = null;      //描述模板的中心位置
             HTuple hv_Mat2d = null;	        //描述仿射变换的齐次矩阵	
-            HTuple hv_AmtchCenterX = null;	//匹配中心X坐标
-            HTuple hv_AmtchCenterY = null;	//匹配中心Y坐标
+            HTuple hv_MatchCenterX = null;	//匹配中心X坐标
+            HTuple hv_MatchCenterY = null;	//匹配中心Y坐标
             HTuple CountersPX = null;	    //轮廓数组X坐标
             HTuple CountersPY = null;	    //轮廓数组Y坐标
             HTuple ModelY11 = null;
@@ -2704,7 +2704,7 @@ namespace RenveBex
                         HTuple hv_Column1 = null;
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         int height;
                         int width;
@@ -2720,7 +2720,7 @@ namespace RenveBex
                         }
 
 
-                        HOperatorSet.GenRectangle1(out rectangles[0], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[0], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         matchImage1_2.Dispose();
                         HOperatorSet.Complement(rectangles[0], out rectangles[0]);
                         HOperatorSet.PaintRegion(rectangles[0], MatchImage, out matchImage1_2, 255, "fill");
@@ -2744,7 +2744,7 @@ namespace RenveBex
                         {
                             Go = false;
                         }
-                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_AmtchCenterX, out hv_AmtchCenterY);           //求在相机中的坐标
+                        HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[2].m_ModelX, MyShapeMatchsAll[2].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY);           //求在相机中的坐标
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[2].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         if (MyModelParam.M_IsRouteMatch)
                         {
@@ -2757,7 +2757,7 @@ namespace RenveBex
                             width = (hv_Column2.I - hv_Column1.I) / 2 + (int)(ModelPX2 - ModelPX1) / 3;
                         }
 
-                        HOperatorSet.GenRectangle1(out rectangles[2], hv_AmtchCenterY - height, hv_AmtchCenterX - width, hv_AmtchCenterY + height, hv_AmtchCenterX + width);
+                        HOperatorSet.GenRectangle1(out rectangles[2], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
                         MyShapeMatchsAll[2].m_Image.Dispose();
                         HOperatorSet.Complement(rectangles[2], out rectangles[2]);
                         HOperatorSet.PaintRegion(rectangles[2], MatchImage, out MyShapeMatchsAll[2].m_Image, 255, "fill");
@@ -2770,8 +2770,8 @@ namespace RenveBex
                             m_y = MyShapeMatchsAll[2].m_y[0];
                             m_angle = MyShapeMatchsAll[2].m_angle[0];
                             Matchscore1.Add(MyShapeMatchsAll[2].m_score[0]);
-                            ModelX11 = hv_AmtchCenterX;//求得此时特征3在相机中的坐标
-                            ModelY11 = hv_AmtchCenterY;
+                            ModelX11 = hv_MatchCenterX;//求得此时特征3在相机中的坐标
+                            ModelY11 = hv_MatchCenterY;
                             moveX11 = m_x;
                             moveY11 = m_y;
                         }
