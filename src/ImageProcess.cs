@@ -997,14 +997,14 @@ namespace RenveBex
                     Logger.Instance.WriteLog($"ImageProcess：---主特征匹配结果个数：{MatchResNum}------", Logger.LogType.Info);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         Go = true;
 
                         matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[0].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                         ArrayList arr01 = new ArrayList();
                         arr01.Add(MyShapeMatchsAll[0].m_score[i]);
                         if (Go == true)
@@ -1021,7 +1021,7 @@ namespace RenveBex
                             // The model is rotated about its taught reference point by the angle
                             // difference and then shifted so that reference lands on the found
                             // position. The points therefore keep their offset from the reference.
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                 MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -1155,7 +1155,7 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[0].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         Go = true;
@@ -1163,7 +1163,7 @@ namespace RenveBex
                         matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                         // The found y is ignored; every match is placed on the fixed row CY.
                         matchRes_Y[i] = CY;
-                        matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                         ArrayList arr01 = new ArrayList();
                         arr01.Add(MyShapeMatchsAll[0].m_score[i]);
                         if (Go == true)
@@ -1175,7 +1175,7 @@ namespace RenveBex
                             arr01.Clear();
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                 MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -1435,19 +1435,19 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[1].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         Go = true;
 
                         matchRes_X[i] = MyShapeMatchsAll[1].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[1].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[1].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[1].m_angle[i];
                         ArrayList arr01 = new ArrayList();
                         arr01.Add(MyShapeMatchsAll[1].m_score[i]);
                         //描述模板的中心取出来，做仿射变换
                         HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                             MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2D_Tran);
                         HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                             out hv_Mat2D_Tran);
@@ -1510,7 +1510,7 @@ namespace RenveBex
                             arr01.Clear();
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2d);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                 MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2d);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                 out hv_Mat2d);
@@ -1749,7 +1749,7 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[0].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         ArrayList Matchscore1 = new ArrayList();
@@ -1757,11 +1757,11 @@ namespace RenveBex
 
                         matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[0].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                         Matchscore1.Add(MyShapeMatchsAll[0].m_score[i]);
                         //描述模板的中心取出来，做仿射变换
                         HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                             MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                         HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                             out hv_Mat2D_Tran);
@@ -2035,7 +2035,7 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[0].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         ArrayList Matchscore1 = new ArrayList();
@@ -2043,11 +2043,11 @@ namespace RenveBex
 
                         matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[0].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                         Matchscore1.Add(MyShapeMatchsAll[0].m_score[i]);
                         //描述模板的中心取出来，做仿射变换
                         HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                             MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                         HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                             out hv_Mat2D_Tran);
@@ -2136,7 +2136,7 @@ namespace RenveBex
                             }
                             else
                             {
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -((double)matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -((double)matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                               MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2d);
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                     out hv_Mat2d);
@@ -2358,7 +2358,7 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[1].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         ArrayList Matchscore1 = new ArrayList();
@@ -2366,11 +2366,11 @@ namespace RenveBex
 
                         matchRes_X[i] = MyShapeMatchsAll[1].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[1].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[1].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[1].m_angle[i];
                         Matchscore1.Add(MyShapeMatchsAll[1].m_score[i]);
                         //描述模板的中心取出来，做仿射变换
                         HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                             MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2D_Tran);
                         HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                             out hv_Mat2D_Tran);
@@ -2681,7 +2681,7 @@ namespace RenveBex
                     int MatchResNum = MyShapeMatchsAll[1].m_x.GetLength(0);
                     double[] matchRes_X = new double[MatchResNum];
                     double[] matchRes_Y = new double[MatchResNum];
-                    double[] matchRes_Theat = new double[MatchResNum];
+                    double[] matchRes_Theta = new double[MatchResNum];
                     for (int i = 0; i < MatchResNum; i++)
                     {
                         ArrayList Matchscore1 = new ArrayList();
@@ -2689,11 +2689,11 @@ namespace RenveBex
 
                         matchRes_X[i] = MyShapeMatchsAll[1].m_x[i];
                         matchRes_Y[i] = MyShapeMatchsAll[1].m_y[i];
-                        matchRes_Theat[i] = MyShapeMatchsAll[1].m_angle[i];
+                        matchRes_Theta[i] = MyShapeMatchsAll[1].m_angle[i];
                         Matchscore1.Add(MyShapeMatchsAll[1].m_score[i]);
                         //描述模板的中心取出来，做仿射变换
                         HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                        HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                             MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2D_Tran);
                         HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                             out hv_Mat2D_Tran);
@@ -2812,7 +2812,7 @@ namespace RenveBex
                                 HOperatorSet.AngleLl(matchRes_Y[i], matchRes_X[i], moveY11, moveX11, matchRes_Y[i], matchRes_X[i],
                                     ModelY11, ModelX11, out hv_AngleLL11);
 
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -((double)matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -((double)matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                    MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2d);
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                     out hv_Mat2d);
@@ -2945,17 +2945,17 @@ namespace RenveBex
                         int MatchResNum = MyShapeMatchsAll[0].m_x.GetLength(0);
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
-                        double[] matchRes_Theat = new double[MatchResNum];
+                        double[] matchRes_Theta = new double[MatchResNum];
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
 
                             matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                             matchRes_Y[i] = MyShapeMatchsAll[0].m_y[i];
-                            matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                            matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                 MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -2989,16 +2989,16 @@ namespace RenveBex
                                         int MatchResNum1 = MyShapeMatchsAll[j].m_x.GetLength(0);
                                         double[] matchRes_X1 = new double[MatchResNum1];
                                         double[] matchRes_Y1 = new double[MatchResNum1];
-                                        double[] matchRes_Theat1 = new double[MatchResNum1];
+                                        double[] matchRes_Theta1 = new double[MatchResNum1];
                                         for (int k = 0; k < MatchResNum1; k++)
                                         {
                                             matchRes_X1[k] = MyShapeMatchsAll[j].m_x[k];
                                             matchRes_Y1[k] = MyShapeMatchsAll[j].m_y[k];
-                                            matchRes_Theat1[k] = MyShapeMatchsAll[j].m_angle[k];
+                                            matchRes_Theta1[k] = MyShapeMatchsAll[j].m_angle[k];
                                         }
                                         m_x = matchRes_X1[0];
                                         m_y = matchRes_Y1[0];
-                                        m_angle = matchRes_Theat1[0];
+                                        m_angle = matchRes_Theta1[0];
                                         regions[j].Dispose();
                                         HOperatorSet.GenCrossContourXld(out regions[j], m_y, m_x, 50, m_angle);
                                     }
@@ -3016,7 +3016,7 @@ namespace RenveBex
 
                                 //描述模板的中心取出来，做仿射变换
                                 HOperatorSet.HomMat2dIdentity(out hv_Mat2d);
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                    MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2d);
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                     out hv_Mat2d);
@@ -3057,16 +3057,16 @@ namespace RenveBex
                         int MatchResNum = MyShapeMatchsAll[1].m_x.GetLength(0);
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
-                        double[] matchRes_Theat = new double[MatchResNum];
+                        double[] matchRes_Theta = new double[MatchResNum];
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
                             matchRes_X[i] = MyShapeMatchsAll[1].m_x[i];
                             matchRes_Y[i] = MyShapeMatchsAll[1].m_y[i];
-                            matchRes_Theat[i] = MyShapeMatchsAll[1].m_angle[i];
+                            matchRes_Theta[i] = MyShapeMatchsAll[1].m_angle[i];
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                 MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -3093,17 +3093,17 @@ namespace RenveBex
                                 int MatchResNum1 = MyShapeMatchsAll[0].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
-                                double[] matchRes_Theat1 = new double[MatchResNum1];
+                                double[] matchRes_Theta1 = new double[MatchResNum1];
 
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
                                     matchRes_X1[j] = MyShapeMatchsAll[0].m_x[j];
                                     matchRes_Y1[j] = MyShapeMatchsAll[0].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[0].m_angle[j];
+                                    matchRes_Theta1[j] = MyShapeMatchsAll[0].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
-                                m_angle = matchRes_Theat1[0];
+                                m_angle = matchRes_Theta1[0];
                                 regions[0].Dispose();
                                 HOperatorSet.GenCrossContourXld(out regions[0], m_y, m_x, 50, m_angle);
                             }
@@ -3133,16 +3133,16 @@ namespace RenveBex
                                         int MatchResNum1 = MyShapeMatchsAll[j].m_x.GetLength(0);
                                         double[] matchRes_X1 = new double[MatchResNum1];
                                         double[] matchRes_Y1 = new double[MatchResNum1];
-                                        double[] matchRes_Theat1 = new double[MatchResNum1];
+                                        double[] matchRes_Theta1 = new double[MatchResNum1];
                                         for (int k = 0; k < MatchResNum1; k++)
                                         {
                                             matchRes_X1[k] = MyShapeMatchsAll[j].m_x[k];
                                             matchRes_Y1[k] = MyShapeMatchsAll[j].m_y[k];
-                                            matchRes_Theat1[k] = MyShapeMatchsAll[j].m_angle[k];
+                                            matchRes_Theta1[k] = MyShapeMatchsAll[j].m_angle[k];
                                         }
                                         m_x = matchRes_X1[0];
                                         m_y = matchRes_Y1[0];
-                                        m_angle = matchRes_Theat1[0];
+                                        m_angle = matchRes_Theta1[0];
                                         regions[j].Dispose();
                                         HOperatorSet.GenCrossContourXld(out regions[j], m_y, m_x, 50, m_angle);
                                     }
@@ -3159,7 +3159,7 @@ namespace RenveBex
                                 MatchScores.Add((int)MyShapeMatchsAll[1].m_score[i]);
                                 //描述模板的中心取出来，做仿射变换
                                 HOperatorSet.HomMat2dIdentity(out hv_Mat2d);
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                    MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2d);
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                     out hv_Mat2d);
@@ -3198,17 +3198,17 @@ namespace RenveBex
                         int MatchResNum = MyShapeMatchsAll[0].m_x.GetLength(0);
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
-                        double[] matchRes_Theat = new double[MatchResNum];
+                        double[] matchRes_Theta = new double[MatchResNum];
                         for (int i = 0; i < MatchResNum; i++)
                         {
                             Go = true;
 
                             matchRes_X[i] = MyShapeMatchsAll[0].m_x[i];
                             matchRes_Y[i] = MyShapeMatchsAll[0].m_y[i];
-                            matchRes_Theat[i] = MyShapeMatchsAll[0].m_angle[i];
+                            matchRes_Theta[i] = MyShapeMatchsAll[0].m_angle[i];
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                 MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -3239,16 +3239,16 @@ namespace RenveBex
                                 int MatchResNum1 = MyShapeMatchsAll[FeatureCount - 1].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
-                                double[] matchRes_Theat1 = new double[MatchResNum1];
+                                double[] matchRes_Theta1 = new double[MatchResNum1];
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
                                     matchRes_X1[j] = MyShapeMatchsAll[FeatureCount - 1].m_x[j];
                                     matchRes_Y1[j] = MyShapeMatchsAll[FeatureCount - 1].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
+                                    matchRes_Theta1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
-                                m_angle = matchRes_Theat1[0];
+                                m_angle = matchRes_Theta1[0];
                                 regions[FeatureCount - 1].Dispose();
                                 HOperatorSet.GenCrossContourXld(out regions[FeatureCount - 1], m_y, m_x, 50, m_angle);
                                 // ModelX11/ModelY11 keep the predicted position of the angle
@@ -3284,16 +3284,16 @@ namespace RenveBex
                                         int MatchResNum1 = MyShapeMatchsAll[j].m_x.GetLength(0);
                                         double[] matchRes_X1 = new double[MatchResNum1];
                                         double[] matchRes_Y1 = new double[MatchResNum1];
-                                        double[] matchRes_Theat1 = new double[MatchResNum1];
+                                        double[] matchRes_Theta1 = new double[MatchResNum1];
                                         for (int k = 0; k < MatchResNum1; k++)
                                         {
                                             matchRes_X1[k] = MyShapeMatchsAll[j].m_x[k];
                                             matchRes_Y1[k] = MyShapeMatchsAll[j].m_y[k];
-                                            matchRes_Theat1[k] = MyShapeMatchsAll[j].m_angle[k];
+                                            matchRes_Theta1[k] = MyShapeMatchsAll[j].m_angle[k];
                                         }
                                         m_x = matchRes_X1[0];
                                         m_y = matchRes_Y1[0];
-                                        m_angle = matchRes_Theat1[0];
+                                        m_angle = matchRes_Theta1[0];
                                         regions[j].Dispose();
                                         HOperatorSet.GenCrossContourXld(out regions[j], m_y, m_x, 50, m_angle);
                                     }
@@ -3316,7 +3316,7 @@ namespace RenveBex
                                             ModelY11, ModelX11, out hv_AngleLL11);
                                 //描述模板的中心取出来，做仿射变换
                                 HOperatorSet.HomMat2dIdentity(out hv_Mat2d);
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[0].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theta[i] - MyShapeMatchsAll[0].m_ModelAngle),
                                     MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_Mat2d);
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[0].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[0].m_ModelY,
                                     out hv_Mat2d);
@@ -3359,7 +3359,7 @@ namespace RenveBex
                         int MatchResNum = MyShapeMatchsAll[1].m_x.GetLength(0);
                         double[] matchRes_X = new double[MatchResNum];
                         double[] matchRes_Y = new double[MatchResNum];
-                        double[] matchRes_Theat = new double[MatchResNum];
+                        double[] matchRes_Theta = new double[MatchResNum];
                         HObject hoRegion = new HObject();
                         for (int i = 0; i < MatchResNum; i++)
                         {
@@ -3367,10 +3367,10 @@ namespace RenveBex
 
                             matchRes_X[i] = MyShapeMatchsAll[1].m_x[i];
                             matchRes_Y[i] = MyShapeMatchsAll[1].m_y[i];
-                            matchRes_Theat[i] = MyShapeMatchsAll[1].m_angle[i];
+                            matchRes_Theta[i] = MyShapeMatchsAll[1].m_angle[i];
                             //描述模板的中心取出来，做仿射变换
                             HOperatorSet.HomMat2dIdentity(out hv_Mat2D_Tran);
-                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                            HOperatorSet.HomMat2dRotate(hv_Mat2D_Tran, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                 MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2D_Tran);
                             HOperatorSet.HomMat2dTranslate(hv_Mat2D_Tran, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                 out hv_Mat2D_Tran);
@@ -3399,16 +3399,16 @@ namespace RenveBex
                                 int MatchResNum1 = MyShapeMatchsAll[0].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
-                                double[] matchRes_Theat1 = new double[MatchResNum1];
+                                double[] matchRes_Theta1 = new double[MatchResNum1];
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
                                     matchRes_X1[j] = MyShapeMatchsAll[0].m_x[j];
                                     matchRes_Y1[j] = MyShapeMatchsAll[0].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[0].m_angle[j];
+                                    matchRes_Theta1[j] = MyShapeMatchsAll[0].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
-                                m_angle = matchRes_Theat1[0];
+                                m_angle = matchRes_Theta1[0];
                                 regions[0].Dispose();
                                 HOperatorSet.GenCrossContourXld(out regions[0], m_y, m_x, 50, m_angle);
                             }
@@ -3435,16 +3435,16 @@ namespace RenveBex
                                 int MatchResNum1 = MyShapeMatchsAll[FeatureCount - 1].m_x.GetLength(0);
                                 double[] matchRes_X1 = new double[MatchResNum1];
                                 double[] matchRes_Y1 = new double[MatchResNum1];
-                                double[] matchRes_Theat1 = new double[MatchResNum1];
+                                double[] matchRes_Theta1 = new double[MatchResNum1];
                                 for (int j = 0; j < MatchResNum1; j++)
                                 {
                                     matchRes_X1[j] = MyShapeMatchsAll[FeatureCount - 1].m_x[j];
                                     matchRes_Y1[j] = MyShapeMatchsAll[FeatureCount - 1].m_y[j];
-                                    matchRes_Theat1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
+                                    matchRes_Theta1[j] = MyShapeMatchsAll[FeatureCount - 1].m_angle[j];
                                 }
                                 m_x = matchRes_X1[0];
                                 m_y = matchRes_Y1[0];
-                                m_angle = matchRes_Theat1[0];
+                                m_angle = matchRes_Theta1[0];
                                 regions[FeatureCount - 1].Dispose();
                                 HOperatorSet.GenCrossContourXld(out regions[FeatureCount - 1], m_y, m_x, 50, m_angle);
                                 ModelX11 = TuColumn;    //求得此时特征2在相机中的坐标
@@ -3476,16 +3476,16 @@ namespace RenveBex
                                         int MatchResNum1 = MyShapeMatchsAll[j].m_x.GetLength(0);
                                         double[] matchRes_X1 = new double[MatchResNum1];
                                         double[] matchRes_Y1 = new double[MatchResNum1];
-                                        double[] matchRes_Theat1 = new double[MatchResNum1];
+                                        double[] matchRes_Theta1 = new double[MatchResNum1];
                                         for (int k = 0; k < MatchResNum1; k++)
                                         {
                                             matchRes_X1[k] = MyShapeMatchsAll[j].m_x[k];
                                             matchRes_Y1[k] = MyShapeMatchsAll[j].m_y[k];
-                                            matchRes_Theat1[k] = MyShapeMatchsAll[j].m_angle[k];
+                                            matchRes_Theta1[k] = MyShapeMatchsAll[j].m_angle[k];
                                         }
                                         m_x = matchRes_X1[0];
                                         m_y = matchRes_Y1[0];
-                                        m_angle = matchRes_Theat1[0];
+                                        m_angle = matchRes_Theta1[0];
                                         regions[j].Dispose();
                                         HOperatorSet.GenCrossContourXld(out regions[j], m_y, m_x, 50, m_angle);
                                     }
@@ -3502,7 +3502,7 @@ namespace RenveBex
                                 MatchScores.Add((int)MyShapeMatchsAll[1].m_score[i]);        //保存分数
                                 // This contour is 200x200 px, centred on the main match and turned
                                 // by its angle.
-                                HOperatorSet.GenRectangle2ContourXld(out hoRegion, matchRes_Y[i], matchRes_X[i], new HTuple(matchRes_Theat[i]), 100, 100);
+                                HOperatorSet.GenRectangle2ContourXld(out hoRegion, matchRes_Y[i], matchRes_X[i], new HTuple(matchRes_Theta[i]), 100, 100);
 
                                 HOperatorSet.AngleLl(matchRes_Y[i], matchRes_X[i],
                                      moveY11, moveX11, matchRes_Y[i], matchRes_X[i],
@@ -3513,7 +3513,7 @@ namespace RenveBex
                                 // First the main pose is applied about feature 1's taught point,
                                 // then the residual angle turns the result about the found main
                                 // point.
-                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theat[i] - MyShapeMatchsAll[1].m_ModelAngle),
+                                HOperatorSet.HomMat2dRotate(hv_Mat2d, -(matchRes_Theta[i] - MyShapeMatchsAll[1].m_ModelAngle),
                                     MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_Mat2d);   //修正模板位置
                                 HOperatorSet.HomMat2dTranslate(hv_Mat2d, matchRes_X[i] - MyShapeMatchsAll[1].m_ModelX, matchRes_Y[i] - MyShapeMatchsAll[1].m_ModelY,
                                     out hv_Mat2d);
