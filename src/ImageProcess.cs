@@ -1343,7 +1343,7 @@ namespace RenveBex
             HTuple CountersPX = new HTuple();	    //轮廓数组X坐标
             HTuple CountersPY = new HTuple();	    //轮廓数组Y坐标
 
-            HObject matchImage1_1, matchImage1_2;
+            HObject matchImage1_1, Cross1;
             // These arrays are sized by FTCount, but only index 0 is filled here. All entries are
             // disposed on every exit path.
             HObject[] regions = new HObject[MyModelParam.FTCount];
@@ -1353,7 +1353,7 @@ namespace RenveBex
                 HOperatorSet.GenEmptyObj(out rectangles[i]);
                 HOperatorSet.GenEmptyObj(out regions[i]);
             }
-            HOperatorSet.GenEmptyObj(out matchImage1_2);
+            HOperatorSet.GenEmptyObj(out Cross1);
             HOperatorSet.GenEmptyObj(out matchImage1_1);
             int MatchNum = 0;
             int FeatureCount = MyModelParam.FTCount;
@@ -1462,7 +1462,7 @@ namespace RenveBex
                         // Projects feature 0's taught reference point into the current image using
                         // the main feature's pose.
                         HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[0].m_ModelX, MyShapeMatchsAll[0].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
+                        HOperatorSet.GenCrossContourXld(out Cross1, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[0].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
                         // The half-size is 1/2 + 1/3 of the model box, using integer division. For
@@ -1550,7 +1550,7 @@ namespace RenveBex
                     MyShapeMatchsAll[0].m_Image.Dispose();
                     MyShapeMatchsAll[1].m_Image.Dispose();
                     matchImage1_1.Dispose();
-                    matchImage1_2.Dispose();
+                    Cross1.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
                     AllCountersPY = null;
@@ -1565,7 +1565,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 GC.Collect();
                 MatchResNums = MatchNum;
                 Logger.Instance.WriteLog("------------ImageProcess---左右匹配结束------", Logger.LogType.Info);
@@ -1581,7 +1581,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 MessageBox.Show(ex.Message);
                 MatchResNums = 0;
                 AllCountersPX = null;
@@ -1617,7 +1617,7 @@ namespace RenveBex
             HTuple moveX11 = new HTuple();
 
 
-            HObject matchImage1_1, matchImage1_2;
+            HObject matchImage1_1, Cross1;
             HObject[] regions = new HObject[MyModelParam.FTCount];
             HObject[] rectangles = new HObject[MyModelParam.FTCount];
             for (int i = 0; i < rectangles.Length; i++)
@@ -1626,7 +1626,7 @@ namespace RenveBex
                 HOperatorSet.GenEmptyObj(out regions[i]);
             }
             HOperatorSet.GenEmptyObj(out matchImage1_1);
-            HOperatorSet.GenEmptyObj(out matchImage1_2);
+            HOperatorSet.GenEmptyObj(out Cross1);
             int MatchNum = 0;
             int FeatureCount = MyModelParam.FTCount;
 
@@ -1773,7 +1773,7 @@ namespace RenveBex
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
                         HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
+                        HOperatorSet.GenCrossContourXld(out Cross1, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[1].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
@@ -1878,7 +1878,7 @@ namespace RenveBex
                     MyShapeMatchsAll[0].m_Image.Dispose();
                     MyShapeMatchsAll[1].m_Image.Dispose();
                     matchImage1_1.Dispose();
-                    matchImage1_2.Dispose();
+                    Cross1.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
                     AllCountersPY = null;
@@ -1892,7 +1892,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 GC.Collect();
                 MatchResNums = MatchNum;
                 return true;
@@ -1907,7 +1907,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 MessageBox.Show(ex.Message);
                 MatchResNums = 0;
                 AllCountersPX = null;
@@ -1949,7 +1949,7 @@ namespace RenveBex
             HTuple hv_AngleLL11 = new HTuple();
 
 
-            HObject matchImage1_1, matchImage1_2;
+            HObject matchImage1_1, Cross1;
             HObject[] regions = new HObject[MyModelParam.FTCount];
             HObject[] rectangles = new HObject[MyModelParam.FTCount];
             for (int i = 0; i < rectangles.Length; i++)
@@ -1958,7 +1958,7 @@ namespace RenveBex
                 HOperatorSet.GenEmptyObj(out regions[i]);
             }
             HOperatorSet.GenEmptyObj(out matchImage1_1);
-            HOperatorSet.GenEmptyObj(out matchImage1_2);
+            HOperatorSet.GenEmptyObj(out Cross1);
             int MatchNum = 0;
             int FeatureCount = MyModelParam.FTCount;
 
@@ -2059,7 +2059,7 @@ namespace RenveBex
                         HTuple hv_Row2 = null;
                         HTuple hv_Column2 = null;
                         HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[1].m_ModelX, MyShapeMatchsAll[1].m_ModelY, out hv_MatchCenterX, out hv_MatchCenterY); //求在相机中的坐标
-                        HOperatorSet.GenCrossContourXld(out matchImage1_2, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
+                        HOperatorSet.GenCrossContourXld(out Cross1, hv_MatchCenterY, hv_MatchCenterX, 50, 0);
 
 
                         HOperatorSet.SmallestRectangle1(MyShapeMatchsAll[1].m_ModelRegion, out hv_Row1, out hv_Column1, out hv_Row2, out hv_Column2);
@@ -2182,7 +2182,7 @@ namespace RenveBex
                     MyShapeMatchsAll[0].m_Image.Dispose();
                     MyShapeMatchsAll[1].m_Image.Dispose();
                     matchImage1_1.Dispose();
-                    matchImage1_2.Dispose();
+                    Cross1.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
                     AllCountersPY = null;
@@ -2197,7 +2197,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 GC.Collect();
                 MatchResNums = MatchNum;
                 return true;
@@ -2212,7 +2212,7 @@ namespace RenveBex
                 MyShapeMatchsAll[0].m_Image.Dispose();
                 MyShapeMatchsAll[1].m_Image.Dispose();
                 matchImage1_1.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 MessageBox.Show(ex.Message);
                 MatchResNums = 0;
                 AllCountersPX = null;
@@ -2245,14 +2245,14 @@ namespace RenveBex
             HTuple CountersPY = null;	    //轮廓数组Y坐标
             HTuple moveY11 = null;
             HTuple moveX11 = null;
-            HObject matchImage1_2;
+            HObject Cross1;
             // Exactly three windows are used, one per feature, whatever FTCount is.
             HObject[] rectangles = new HObject[3];
             for (int i = 0; i < rectangles.Length; i++)
             {
                 HOperatorSet.GenEmptyObj(out rectangles[i]);
             }
-            HOperatorSet.GenEmptyObj(out matchImage1_2);
+            HOperatorSet.GenEmptyObj(out Cross1);
             int MatchNum = 0;
 
             ArrayList ModelPX11 = new ArrayList();                  //计算主特征中心值与角度特征中心值的最长斜率
@@ -2398,16 +2398,16 @@ namespace RenveBex
 
 
                         HOperatorSet.GenRectangle1(out rectangles[0], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
-                        matchImage1_2.Dispose();
+                        Cross1.Dispose();
                         HOperatorSet.Complement(rectangles[0], out rectangles[0]);
-                        HOperatorSet.PaintRegion(rectangles[0], MatchImage, out matchImage1_2, 255, "fill");
+                        HOperatorSet.PaintRegion(rectangles[0], MatchImage, out Cross1, 255, "fill");
                         // A JPEG named "bbb1" in the working directory is overwritten for every
                         // main match.
-                        HOperatorSet.WriteImage(matchImage1_2, "jpeg", 0, "bbb" + 1);
+                        HOperatorSet.WriteImage(Cross1, "jpeg", 0, "bbb" + 1);
                         HOperatorSet.SetSystem("border_shape_models", "false");//在搜索图像域的搜索时不会返回部分出现在搜索区域边界上的目标，此处设置为false
                         rectangles[0].Dispose();
                         MyShapeMatchsAll[0].m_Image.Dispose();
-                        MyShapeMatchsAll[0].m_Image = matchImage1_2;
+                        MyShapeMatchsAll[0].m_Image = Cross1;
 
                         double MatchScore2 = MyModelParam.MatchScore2 / 100.0;
                         double MatchAngle2 = MyModelParam.MatchAngle2 * Math.PI / 180.0;
@@ -2529,7 +2529,7 @@ namespace RenveBex
                         rectangles[i].Dispose();
                     }
                     MatchImage.Dispose();
-                    matchImage1_2.Dispose();
+                    Cross1.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
                     AllCountersPY = null;
@@ -2545,7 +2545,7 @@ namespace RenveBex
                     MyShapeMatchsAll[i].m_Image.Dispose();
                 }
                 MatchImage.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 GC.Collect();
                 MatchResNums = MatchNum;
                 return true;
@@ -2558,7 +2558,7 @@ namespace RenveBex
                     MyShapeMatchsAll[i].m_Image.Dispose();
                 }
                 MatchImage.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
 
                 MessageBox.Show(ex.Message);
                 MatchResNums = 0;
@@ -2596,13 +2596,13 @@ namespace RenveBex
             HTuple moveY11 = null;
             HTuple moveX11 = null;
             HTuple hv_AngleLL11 = null;
-            HObject matchImage1_2;
+            HObject Cross1;
             HObject[] rectangles = new HObject[3];
             for (int i = 0; i < rectangles.Length; i++)
             {
                 HOperatorSet.GenEmptyObj(out rectangles[i]);
             }
-            HOperatorSet.GenEmptyObj(out matchImage1_2);
+            HOperatorSet.GenEmptyObj(out Cross1);
             int MatchNum = 0;
             int FeatureCount = MyModelParam.FTCount;
 
@@ -2721,13 +2721,13 @@ namespace RenveBex
 
 
                         HOperatorSet.GenRectangle1(out rectangles[0], hv_MatchCenterY - height, hv_MatchCenterX - width, hv_MatchCenterY + height, hv_MatchCenterX + width);
-                        matchImage1_2.Dispose();
+                        Cross1.Dispose();
                         HOperatorSet.Complement(rectangles[0], out rectangles[0]);
-                        HOperatorSet.PaintRegion(rectangles[0], MatchImage, out matchImage1_2, 255, "fill");
+                        HOperatorSet.PaintRegion(rectangles[0], MatchImage, out Cross1, 255, "fill");
                         HOperatorSet.SetSystem("border_shape_models", "false");//在搜索图像域的搜索时不会返回部分出现在搜索区域边界上的目标，此处设置为false
                         rectangles[0].Dispose();
                         MyShapeMatchsAll[0].m_Image.Dispose();
-                        MyShapeMatchsAll[0].m_Image = matchImage1_2;
+                        MyShapeMatchsAll[0].m_Image = Cross1;
 
                         double MatchScore2 = MyModelParam.MatchScore2 / 100.0;
                         double MatchAngle2 = MyModelParam.MatchAngle2 * Math.PI / 180.0;
@@ -2856,7 +2856,7 @@ namespace RenveBex
                         rectangles[i].Dispose();
                     }
                     MatchImage.Dispose();
-                    matchImage1_2.Dispose();
+                    Cross1.Dispose();
                     MatchResNums = 0;
                     AllCountersPX = null;
                     AllCountersPY = null;
@@ -2870,7 +2870,7 @@ namespace RenveBex
                     MyShapeMatchsAll[i].m_Image.Dispose();
                 }
                 MatchImage.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
                 GC.Collect();
                 MatchResNums = MatchNum;
                 return true;
@@ -2883,7 +2883,7 @@ namespace RenveBex
                     MyShapeMatchsAll[i].m_Image.Dispose();
                 }
                 MatchImage.Dispose();
-                matchImage1_2.Dispose();
+                Cross1.Dispose();
 
                 MessageBox.Show(ex.Message);
                 MatchResNums = 0;
