@@ -3459,7 +3459,7 @@ namespace RenveBex
 
                             if (FeatureCount > 3)      //大于3个的时候才用，先左右后角度定位
                             {
-                                for (int j = 2; j < FeatureCount - 1; j++)                //第1个右箭头和第IsChechMatch - 1个往下小箭头，这两个不要
+                                for (int j = 2; j < FeatureCount - 1; j++)                //第1个右箭头和第FeatureCount - 1个往下小箭头，这两个不要
                                 {
                                     HOperatorSet.AffineTransPoint2d(hv_Mat2D_Tran, MyShapeMatchsAll[j].m_ModelX, MyShapeMatchsAll[j].m_ModelY, out TuColumn, out TuRow); //求在相机中的坐标
                                     HOperatorSet.GenCrossContourXld(out Cross1, TuRow, TuColumn, 50, 0);
